@@ -150,7 +150,13 @@ namespace ZenriTor.Mashup {
 		}
 
 		private void ContextMenuShare_Click(object sender, RoutedEventArgs e) {
-
+			// Shares the item's title and link, as the platform's share sheet offers them.
+			ItemViewModel item = (ItemViewModel)(sender as MenuItem).Tag;
+			ShareLinkTask slt = new ShareLinkTask();
+			slt.Title = item.Title;
+			slt.LinkUri = new Uri(item.LinkOrGuid, UriKind.Absolute);
+			slt.Message = item.Title;
+			slt.Show();
 		}
 
 		private void mnuSettings_Click(object sender, EventArgs e) {

@@ -8,7 +8,6 @@ using System.Windows.Navigation;
 using Microsoft.Phone.Controls;
 using Microsoft.Phone.Shell;
 using ZenriTor.Phone;
-using ZenriTor.Phone.Util;
 using System.Linq;
 using System.Collections.Generic;
 using ZenriTor.Mashup.Model;
@@ -264,8 +263,17 @@ namespace ZenriTor.Mashup
             task.Show();
         }
 
+        /// <summary>
+        /// Share the item's title and link through ShareLinkTask
+        /// </summary>
         private void ContextMenuShare_Click(object sender, RoutedEventArgs e)
         {
+            ItemViewModel item = (ItemViewModel)((FrameworkElement)(sender as Microsoft.Phone.Controls.MenuItem)).Tag;
+            ShareLinkTask task = new ShareLinkTask();
+            task.Title = item.Title;
+            task.LinkUri = new Uri(item.LinkOrGuid, UriKind.Absolute);
+            task.Message = item.Title;
+            task.Show();
         }
 
         private void lbItems_SelectionChanged(object sender, SelectionChangedEventArgs e)

@@ -10,7 +10,7 @@ namespace ZenriTor.Mashup.Controls {
 	/// Base page that tints the application bar with the configured header colour, so every page
 	/// matching the header shares one rule.
 	/// </summary>
-	public class PhoneApplicationPage : Phone.Controls.PhoneApplicationPage {
+	public class PhoneApplicationPage : Microsoft.Phone.Controls.PhoneApplicationPage {
 		public PhoneApplicationPage() {
 		}
 

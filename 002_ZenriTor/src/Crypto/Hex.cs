@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using Org.BouncyCastle.Utilities;
 
 namespace ZenriTor.Crypto
 {
