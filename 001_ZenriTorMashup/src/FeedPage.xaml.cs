@@ -150,7 +150,7 @@ namespace ZenriTor.Mashup {
 		}
 
 		private void ContextMenuShare_Click(object sender, RoutedEventArgs e) {
-			// Shares the item's title and link, as the platform's share sheet offers them.
+			// Shares the item's title and link through the platform's share task.
 			ItemViewModel item = (ItemViewModel)(sender as MenuItem).Tag;
 			ShareLinkTask slt = new ShareLinkTask();
 			slt.Title = item.Title;
