@@ -730,7 +730,7 @@ namespace ZenriTor.Mashup
         /// Strips anything between angle brackets. It does not handle a "&gt;" inside an attribute
         /// value.
         /// </summary>
-        private static readonly Regex _htmlRegEx = new Regex("<[^>]*>");
+        internal static readonly Regex _htmlRegEx = new Regex("<[^>]*>");
 
         private ModuleViewModel _module;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
-using System.Text.RegularExpressions;
 using System.Windows;
 using ZenriTor.Mashup.Model;
 
@@ -15,8 +14,6 @@ namespace ZenriTor.Mashup.ViewModel
     public class ItemViewModel : ModelBase, IBinarySerializable
     {
         #region Field
-
-        private static readonly Regex _htmlRegEx = new Regex("<[^>]*>");
 
         private string _albumDisplayContent;
 
@@ -123,7 +120,7 @@ namespace ZenriTor.Mashup.ViewModel
         /// </summary>
         public int ContentForDisplayTextLength
         {
-            get { return _htmlRegEx.Replace(ContentForDisplay, "").Length; }
+            get { return FeedModuleDataProvider._htmlRegEx.Replace(ContentForDisplay, "").Length; }
         }
 
         #endregion
