@@ -48,7 +48,7 @@ namespace ZenriTor.Tests
         /// Runs one update and waits until Updated has come with items, or a few seconds after the
         /// last Updated without any.
         /// </summary>
-        internal static void UpdateAndWait(ModuleViewModel module, bool forceUpdate)
+        private static void UpdateAndWait(ModuleViewModel module, bool forceUpdate)
         {
             SemaphoreSlim updated = new SemaphoreSlim(0);
             EventHandler handler = (s, e) => updated.Release();
@@ -61,7 +61,7 @@ namespace ZenriTor.Tests
             module.Updated -= handler;
         }
 
-        internal static int CountWarnings(Action action)
+        private static int CountWarnings(Action action)
         {
             TextWriter console = Console.Out;
             StringWriter output = new StringWriter();
@@ -153,20 +153,20 @@ namespace ZenriTor.Tests
             UpdateAndWait(NewModule("rss", "test_offline", "rss2.xml"), false);
             _server.Dispose();
 
-            ModuleViewModel offline = new ModuleViewModel { Type = "rss", PrimaryKey = "test_offline", Url = _server.BaseUrl + "/rss2.xml" };
+            ModuleViewModel offline = NewModule("rss", "test_offline", "rss2.xml");
             int warnings = CountWarnings(() => UpdateAndWait(offline, false));
 
             Assert.Equal(1, warnings);
             Assert.Equal(new[] { "Caf\u00e9 opens", "Road works" }, Items(offline).Select(i => i.Title));
 
             // A second failure within ten minutes shows the items without another warning.
-            ModuleViewModel again = new ModuleViewModel { Type = "rss", PrimaryKey = "test_offline", Url = _server.BaseUrl + "/rss2.xml" };
+            ModuleViewModel again = NewModule("rss", "test_offline", "rss2.xml");
             Assert.Equal(0, CountWarnings(() => UpdateAndWait(again, false)));
             Assert.Equal(2, Items(again).Count);
 
             // More than ten minutes after the last warning it shows again.
             FeedModuleDataProvider.LastDisconnectExceptionTime = DateTime.Now.AddMinutes(-11);
-            ModuleViewModel later = new ModuleViewModel { Type = "rss", PrimaryKey = "test_offline", Url = _server.BaseUrl + "/rss2.xml" };
+            ModuleViewModel later = NewModule("rss", "test_offline", "rss2.xml");
             Assert.Equal(1, CountWarnings(() => UpdateAndWait(later, false)));
         }
 
