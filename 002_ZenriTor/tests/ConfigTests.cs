@@ -40,6 +40,10 @@ namespace ZenriTor.Tests
             Assert.Equal("http://localhost:8000", viewModel.GarbeDexHost);
             Assert.False(viewModel.FromMarketplace);
             Assert.Equal(new[] { "rss", "album" }, config.Modules.ConvertAll(m => m.Fields.Type));
+
+            // Each icon address is read from its own key.
+            MemoryStream icons = new MemoryStream(System.Text.Encoding.UTF8.GetBytes("{\"icon_152_url\": \"icon152.png\", \"icon_512_url\": \"icon512.png\"}"));
+            Assert.Equal("icon152.png", ((Application)new DataContractJsonSerializer(typeof(Application)).ReadObject(icons)).Icon152Url);
         }
 
         [Fact]

@@ -24,6 +24,7 @@ namespace ZenriTor.Tests
         public void RssItemCollectionAnnouncesAddsAndClears()
         {
             RssItemObservableCollection items = new RssItemObservableCollection();
+            Assert.Null(((IList<ItemViewModel>)items)[0]);
             List<string> notices = new List<string>();
             items.PropertyChanged += (s, e) => notices.Add(e.PropertyName);
             items.CollectionChanged += (s, e) => notices.Add(e.Action + (e.Action == NotifyCollectionChangedAction.Add ? "@" + e.NewStartingIndex : ""));
@@ -36,11 +37,19 @@ namespace ZenriTor.Tests
             Assert.Same(first, ((IList<ItemViewModel>)items)[0]);
             Assert.Equal(new[] { "first", "second" }, items.Select(i => i.Title));
 
+            // An add from the parsing thread while the list is being walked leaves that walk as it was.
+            IEnumerator<ItemViewModel> walk = items.GetEnumerator();
+            walk.MoveNext();
+            items.AddData(new ItemViewModel { Title = "third" }, true);
+            Assert.True(walk.MoveNext());
+            Assert.False(walk.MoveNext());
+
             items.ClearData();
             items.ClearData();
 
             Assert.Empty(items);
-            Assert.Equal(new[] { "Count", "Add@0", "Count", "Add@1", "Count", "Reset", "Reset" }, notices);
+            Assert.Null(((IList<ItemViewModel>)items)[0]);
+            Assert.Equal(new[] { "Count", "Add@0", "Count", "Add@1", "Count", "Add@2", "Count", "Reset", "Reset" }, notices);
         }
     }
 }

@@ -134,11 +134,14 @@ namespace ZenriTor.Tests
             Assert.Equal(new[] { "First note", "http://localhost:8000/notes/1", "The first note.", "Ann" }, new[] { note.Title, note.Link, note.Summary, note.Author });
             Assert.Equal(new DateTime(2026, 12, 10, 10, 0, 0, DateTimeKind.Utc), note.DatePublished.ToUniversalTime());
 
-            ItemViewModel entry = Assert.Single(Items(atom));
+            Assert.Equal(2, Items(atom).Count);
+            ItemViewModel entry = Items(atom)[0];
             Assert.Equal(new[] { "Release day", "http://localhost:8000/log/1", "Release notes", "<p>All notes.</p><img src=\"http://localhost:8000/img/release.png\"/>", "http://localhost:8000/img/release.png" },
                 new[] { entry.Title, entry.Link, entry.Summary, entry.Content, entry.ThumbnailImageUrl });
             Assert.Equal(new DateTime(2026, 12, 11, 11, 0, 0, DateTimeKind.Utc), entry.DatePublished.ToUniversalTime());
             Assert.Equal(new DateTime(2026, 12, 12, 12, 0, 0, DateTimeKind.Utc), entry.DateUpdated.ToUniversalTime());
+            Assert.Null(entry.Enclosure);
+            Assert.Equal("http://www.youtube.com/watch?v=local", Items(atom)[1].Enclosure);
 
             List<ItemViewModel> photos = Items(album);
             Assert.Empty(rss1.AlbumItems);
@@ -213,6 +216,24 @@ namespace ZenriTor.Tests
             readAlbum.Read(new BinaryReader(stream));
 
             Assert.Equivalent(Items(album), Items(readAlbum), true);
+
+            // A module of another type keeps its dates and no items, in both stores.
+            ModuleViewModel other = NewModule("video", "test_cache_other", "rss2.xml");
+            other.LastParsed = new DateTime(2026, 12, 14, 9, 0, 0);
+            other.WriteItemsToIsoStore();
+            stream = new MemoryStream();
+            other.Write(new BinaryWriter(stream));
+            ModuleViewModel readOther = new ModuleViewModel { Type = "video" };
+            using (IsolatedStorageFile iso = IsolatedStorageFile.GetUserStoreForApplication())
+            using (IsolatedStorageFileStream saved = iso.OpenFile(other.IsoStoreParsedFileName, FileMode.Open, FileAccess.Read))
+            {
+                MemoryStream copy = new MemoryStream();
+                saved.CopyTo(copy);
+                Assert.Equal(stream.ToArray(), copy.ToArray());
+            }
+            stream.Position = 0;
+            readOther.Read(new BinaryReader(stream));
+            Assert.Equal(other.LastParsed, readOther.LastParsed);
         }
     }
 }

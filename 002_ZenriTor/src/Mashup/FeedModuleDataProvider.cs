@@ -176,9 +176,7 @@ namespace ZenriTor.Mashup
                                 //write a copy of the file to isoStore
                                 using (IsolatedStorageFile isolatedStorageFile = IsolatedStorageFile.GetUserStoreForApplication())
                                 {
-                                    // OpenOrCreate does not truncate the file. A response shorter
-                                    // than the saved copy leaves old bytes after the new text.
-                                    using (IsolatedStorageFileStream isoStreamRaw = isolatedStorageFile.OpenFile(_module.IsoStoreRawFileName, FileMode.OpenOrCreate, FileAccess.Write, FileShare.ReadWrite))
+                                    using (IsolatedStorageFileStream isoStreamRaw = isolatedStorageFile.OpenFile(_module.IsoStoreRawFileName, FileMode.Create, FileAccess.Write, FileShare.ReadWrite))
                                     {
                                         using (StreamWriter writer = new StreamWriter(isoStreamRaw))
                                         {
@@ -431,6 +429,7 @@ namespace ZenriTor.Mashup
                             if (reader.HasAttributes)
                             {
                                 //Atom{entry{link@href}}							
+                                reader.MoveToElement();
                                 bool halt = false;
                                 while (!halt && reader.MoveToNextAttribute())
                                 {

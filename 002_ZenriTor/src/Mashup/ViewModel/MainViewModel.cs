@@ -400,15 +400,16 @@ namespace ZenriTor.Mashup.ViewModel
         /// </summary>
         public static MainViewModel ReadStateFromIsoStore(MainViewModel mainViewModel)
         {
-            var iso = IsolatedStorageFile.GetUserStoreForApplication();
-
-            if (iso.FileExists(StateFileName))
+            using (var iso = IsolatedStorageFile.GetUserStoreForApplication())
             {
-                using (var file = iso.OpenFile(StateFileName, FileMode.Open, FileAccess.Read))
+                if (iso.FileExists(StateFileName))
                 {
-                    using (var reader = new BinaryReader(file))
+                    using (var file = iso.OpenFile(StateFileName, FileMode.Open, FileAccess.Read))
                     {
-                        mainViewModel.Read(reader);
+                        using (var reader = new BinaryReader(file))
+                        {
+                            mainViewModel.Read(reader);
+                        }
                     }
                 }
             }
@@ -488,9 +489,9 @@ namespace ZenriTor.Mashup.ViewModel
             modulesCount = reader.ReadInt32();
             for (int i = 0; i < modulesCount; i++)
             {
-                _currentModule = new ModuleViewModel();
-                _currentModule.ReadConfig(reader);
-                FavoriteModules.Add(_currentModule);
+                var favoriteModule = new ModuleViewModel();
+                favoriteModule.ReadConfig(reader);
+                FavoriteModules.Add(favoriteModule);
             }
             
             return this;
@@ -552,15 +553,16 @@ namespace ZenriTor.Mashup.ViewModel
         public static MainViewModel ReadConfigFromIsoStore()
         {
             var mainViewModel = new MainViewModel();
-            var iso = IsolatedStorageFile.GetUserStoreForApplication();
-
-            if (iso.FileExists(ConfigFileName))
+            using (var iso = IsolatedStorageFile.GetUserStoreForApplication())
             {
-                using (var file = iso.OpenFile(ConfigFileName, FileMode.Open, FileAccess.Read))
+                if (iso.FileExists(ConfigFileName))
                 {
-                    using (var reader = new BinaryReader(file))
+                    using (var file = iso.OpenFile(ConfigFileName, FileMode.Open, FileAccess.Read))
                     {
-                        mainViewModel = mainViewModel.ReadConfig(reader);
+                        using (var reader = new BinaryReader(file))
+                        {
+                            mainViewModel = mainViewModel.ReadConfig(reader);
+                        }
                     }
                 }
             }

@@ -302,14 +302,14 @@ namespace ZenriTor.Mashup.ViewModel
 
         /// <summary>
         /// The layout is two dates, a count, then the items, and must match Read. For a Type other
-        /// than "rss" or "album", itemsToStore stays null and the count cannot be written.
+        /// than "rss" or "album", the count is 0 and no items follow.
         /// </summary>
         public void Write(BinaryWriter writer)
         {
             writer.Write(LastFetched);
             writer.Write(LastParsed);
 
-            System.Collections.Generic.ICollection<ItemViewModel> itemsToStore = null;
+            System.Collections.Generic.ICollection<ItemViewModel> itemsToStore = new ItemViewModel[0];
             if (Type == "rss")
             {
                 itemsToStore = RssItems;
@@ -349,7 +349,7 @@ namespace ZenriTor.Mashup.ViewModel
                         writer.Write(moduleViewModel.LastFetched);
                         writer.Write(moduleViewModel.LastParsed);
 
-                        System.Collections.Generic.ICollection<ItemViewModel> itemsToStore = null;
+                        System.Collections.Generic.ICollection<ItemViewModel> itemsToStore = new ItemViewModel[0];
                         if (moduleViewModel.Type == "rss")
                         {
                             itemsToStore = moduleViewModel.RssItems;

@@ -33,6 +33,10 @@ namespace ZenriTor.Mashup.ViewModel
         /// treats null as empty.
         /// </summary>
         private List<ItemViewModel> _loadedItems = null;
+        /// <summary>
+        /// Guards _loadedItems: AddData runs on the parsing thread while bound controls read.
+        /// </summary>
+        private readonly object _loadedItemsLock = new object();
 
         #region [ INotifyPropertyChanged ]
         /// <summary>
@@ -134,11 +138,14 @@ namespace ZenriTor.Mashup.ViewModel
 
         public void AddData(ItemViewModel item, bool dispatch = false)
         {
-            if (null == _loadedItems)
+            lock (_loadedItemsLock)
             {
-                _loadedItems = new List<ItemViewModel>();
+                if (null == _loadedItems)
+                {
+                    _loadedItems = new List<ItemViewModel>();
+                }
+                _loadedItems.Add(item);
             }
-            _loadedItems.Add(item);
             SetCount(Count + 1, dispatch);
             // SetCount runs first, so Count - 1 is the index of the item just appended: the third
             // add reports index 2.
@@ -149,7 +156,10 @@ namespace ZenriTor.Mashup.ViewModel
         {
             // Replacing the list rather than clearing it leaves enumerators already handed out
             // walking the old, unchanged items.
-            _loadedItems = null;
+            lock (_loadedItemsLock)
+            {
+                _loadedItems = null;
+            }
             SetCount(0, dispatch);
             // Reset carries no items, so bound controls reread the whole list.
             OnCollectionChanged(NotifyCollectionChangedAction.Reset, dispatch);
@@ -167,10 +177,14 @@ namespace ZenriTor.Mashup.ViewModel
             get
             {
                 ItemViewModel item = null;
-                // An index at or past the loaded count gives null instead of throwing.
-                if (index < _loadedItems.Count)
+                // An index at or past the loaded count, or any index while nothing is loaded,
+                // gives null instead of throwing.
+                lock (_loadedItemsLock)
                 {
-                    item = _loadedItems[index];
+                    if (_loadedItems != null && index < _loadedItems.Count)
+                    {
+                        item = _loadedItems[index];
+                    }
                 }
                 return item;
             }
@@ -244,8 +258,12 @@ namespace ZenriTor.Mashup.ViewModel
 
         public IEnumerator<ItemViewModel> GetEnumerator()
         {
-            // Before the first add or after a clear this yields an empty sequence.
-            return _loadedItems == null ? new List<ItemViewModel>().GetEnumerator() : _loadedItems.GetEnumerator();
+            // Before the first add or after a clear this yields an empty sequence. Otherwise it
+            // walks a copy, so later adds do not disturb it.
+            lock (_loadedItemsLock)
+            {
+                return _loadedItems == null ? new List<ItemViewModel>().GetEnumerator() : new List<ItemViewModel>(_loadedItems).GetEnumerator();
+            }
         }
         #endregion
 

@@ -25,7 +25,7 @@ namespace ZenriTor.Mashup.Model.Config
         [DataMember(Name="icon_114_url")]
         public string Icon114Url { get; set; }
 
-        [DataMember(Name = "icon_512_url")]
+        [DataMember(Name = "icon_152_url")]
         public string Icon152Url { get; set; }
 
         [DataMember(Name="icon_highres_url")]
