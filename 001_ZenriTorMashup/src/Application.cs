@@ -26,13 +26,14 @@ namespace ZenriTor.Mashup {
 				try {
 					StreamResourceInfo res = Application.GetResourceStream(new Uri(json_app_config_file, UriKind.Relative));
 
-					Stream configStream = res.Stream;
 					DataContractJsonSerializer ser = new DataContractJsonSerializer(typeof(ZenriTor.Mashup.Model.Config.Config));
 
 					ZenriTor.Mashup.Model.Config.Config config;
 
 					// Deserialize the JSON configuration to an instance of Config
-					config = (ZenriTor.Mashup.Model.Config.Config)ser.ReadObject(configStream);
+					using (Stream configStream = res.Stream) {
+						config = (ZenriTor.Mashup.Model.Config.Config)ser.ReadObject(configStream);
+					}
 
 					viewModel = new MainViewModel(config);
 
@@ -79,16 +80,18 @@ namespace ZenriTor.Mashup {
 					}
 					int mCount = ViewModel.Modules.Count;
 					Debug.WriteLine("Modules: " + mCount.ToString());
+
+					// write the config to isolated storage so we have a persistent copy of it
+					MainViewModel.WriteConfigToIsoStore(viewModel);
 				} catch (Exception e) {
 					// while debugging, the development version of the app config will be used
 					// delete it if it was somehow corrupted post-packaging
-					IsolatedStorageFile.GetUserStoreForApplication().DeleteFile(bin_app_config_file);
-					// The exception is rethrown after deleting the cache, and the finally still
-					// writes the current viewModel to storage.
+					if (IsolatedStorageFile.GetUserStoreForApplication().FileExists(bin_app_config_file)) {
+						IsolatedStorageFile.GetUserStoreForApplication().DeleteFile(bin_app_config_file);
+					}
+					// The exception is rethrown after deleting the cache, so a failed load
+					// leaves no cached config behind.
 					throw;
-				} finally {
-					// write the config to isolated storage so we have a persistent copy of it
-					MainViewModel.WriteConfigToIsoStore(viewModel);
 				}
 			}
 

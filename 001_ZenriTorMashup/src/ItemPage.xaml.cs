@@ -33,8 +33,9 @@ namespace ZenriTor.Mashup
         {
             try
             {
-                WriteableBitmap bmp = new WriteableBitmap(480, 800);
+                WriteableBitmap bmp = new WriteableBitmap((int)element.ActualWidth, (int)element.ActualHeight);
                 bmp.Render(LayoutRoot, null);
+                bmp.Invalidate();
                 MemoryStream stream = new MemoryStream();
                 System.Windows.Media.Imaging.Extensions.SaveJpeg(bmp, stream, (int)element.ActualWidth, (int)element.ActualHeight, 0, 100);
                 stream.Seek(0, SeekOrigin.Begin);
@@ -106,7 +107,17 @@ namespace ZenriTor.Mashup
 
             html = meta + style + header + html;
 
-            this.wbContent.NavigateToString(html);
+            // Only the item itself is rendered again for the new width; a page reached from it
+            // stays. The item's entry is taken off the history, since Navigated adds it again.
+            List<Uri> history = ZenriTor.Phone.Application.ViewModel.CurrentItem.BrowsingHistory;
+            if (history.Count == 0 || null == history[history.Count - 1])
+            {
+                if (history.Count > 0)
+                {
+                    history.RemoveAt(history.Count - 1);
+                }
+                this.wbContent.NavigateToString(html);
+            }
         }
 
         #region Event Handlers
