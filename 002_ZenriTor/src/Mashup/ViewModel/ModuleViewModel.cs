@@ -346,24 +346,7 @@ namespace ZenriTor.Mashup.ViewModel
                 {
                     using (BinaryWriter writer = new BinaryWriter(isoStreamParsed))
                     {
-                        writer.Write(moduleViewModel.LastFetched);
-                        writer.Write(moduleViewModel.LastParsed);
-
-                        System.Collections.Generic.ICollection<ItemViewModel> itemsToStore = new ItemViewModel[0];
-                        if (moduleViewModel.Type == "rss")
-                        {
-                            itemsToStore = moduleViewModel.RssItems;
-                        }
-                        else if (moduleViewModel.Type == "album")
-                        {
-                            itemsToStore = moduleViewModel.AlbumItems;
-                        }
-
-                        writer.Write(itemsToStore.Count);
-                        foreach (ItemViewModel item in itemsToStore)
-                        {
-                            writer.Write(item);
-                        }
+                        moduleViewModel.Write(writer);
                     }
                 }
             }
