@@ -377,9 +377,9 @@ namespace ZenriTor.Mashup.ViewModel
                 CurrentItem = BinarySerializerExtensions.ReadGeneric<ItemViewModel>(reader);
             }
 
-            var hasCurrentModule = reader.ReadBoolean();
+            var hasNoCurrentModule = reader.ReadBoolean();
             // false here means a module was written; see the inverted flag in Write.
-            if (hasCurrentModule == false)
+            if (hasNoCurrentModule == false)
             {
                 _currentModule = new ModuleViewModel();
                 _currentModule.ReadConfig(reader);
@@ -675,12 +675,12 @@ namespace ZenriTor.Mashup.ViewModel
                     // still go out.
                     try
                     {
-                        var previousTallyTequest = (HttpWebRequest)HttpWebRequest.Create(new Uri(history.GetPendingTallyLinkAt(i)));
-                        previousTallyTequest.BeginGetResponse(new AsyncCallback(HandleTallyResponse), previousTallyTequest);
+                        var previousTallyRequest = (HttpWebRequest)HttpWebRequest.Create(new Uri(history.GetPendingTallyLinkAt(i)));
+                        previousTallyRequest.BeginGetResponse(new AsyncCallback(HandleTallyResponse), previousTallyRequest);
                     }
                     catch (Exception)
                     {
-                        // Ignore this tally; nothig to do here, just continue
+                        // Ignore this tally; nothing to do here, just continue
                     }
                 }
                 // Clear pending tally links
@@ -798,7 +798,7 @@ namespace ZenriTor.Mashup.ViewModel
             }
             catch (Exception)
             {
-                // Ignore this tally; nothig to do here, just continue
+                // Ignore this tally; nothing to do here, just continue
             }
         }
 

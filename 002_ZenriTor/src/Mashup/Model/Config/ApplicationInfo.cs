@@ -4,8 +4,7 @@ using System.Runtime.Serialization;
 namespace ZenriTor.Mashup.Model.Config
 {
     /// <summary>
-    /// Support and contact details for the app. The DataMember names fix the serialized keys, so
-    /// SuportEmail is still read from and written to support_email.
+    /// Support and contact details for the app. The DataMember names fix the serialized keys.
     /// </summary>
     [DataContract]
     public class ApplicationInfo : ModelBase
@@ -19,7 +18,7 @@ namespace ZenriTor.Mashup.Model.Config
         /// gets/sets the support email
         /// </summary>
         [DataMember(Name="support_email")]
-        public string SuportEmail { get; set; }
+        public string SupportEmail { get; set; }
         /// <summary>
         /// gets/sets the support url
         /// </summary>
