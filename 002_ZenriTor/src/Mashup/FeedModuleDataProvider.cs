@@ -354,8 +354,7 @@ namespace ZenriTor.Mashup
                         {
                             using (XmlReader subReader = reader.ReadSubtree())
                             {
-                                subReader. 
-                                    Read(); // Skip the item element (we already know it's an item)
+                                subReader.Read(); // Skip the item element (we already know it's an item)
                                 ItemViewModel item = ParseItem(subReader);
                                 items.Add(item);
                             }
@@ -476,7 +475,7 @@ namespace ZenriTor.Mashup
                                         // Only the exact lowercase value "false" turns permalink
                                         // off. Any other value, or a missing attribute, leaves it
                                         // true.
-                                        isPermaLink = (string.Compare(reader.Value, "false") != 0) ? true : false;
+                                        isPermaLink = string.Compare(reader.Value, "false") != 0;
                                         break;
                                     }
                                 }
@@ -732,8 +731,6 @@ namespace ZenriTor.Mashup
         internal static readonly Regex _htmlRegEx = new Regex("<[^>]*>");
 
         private ModuleViewModel _module;
-
-        private bool _checkTime;
 
         private bool _useIsoStore;
 

@@ -746,8 +746,7 @@ namespace ZenriTor.Mashup.ViewModel
 
         private byte[] GetDeviceID()
         {
-            byte[] id = (byte[])DeviceExtendedProperties.GetValue("DeviceUniqueId");
-            return id;
+            return (byte[])DeviceExtendedProperties.GetValue("DeviceUniqueId");
         }
 
         /// <summary>
@@ -764,9 +763,8 @@ namespace ZenriTor.Mashup.ViewModel
             var digest = ComputeMD5Hash(message);
             var hexDigest = Hex.ToHexString(digest);
 
-            var tallyLink = string.Format("{0}/analytics/log_application_download?udid={1}&app={2}&build={3}&k={4}",
-                                          GarbeDexHost, udid, AppId, BuildId, hexDigest.ToUpperInvariant());
-            return tallyLink;
+            return string.Format("{0}/analytics/log_application_download?udid={1}&app={2}&build={3}&k={4}",
+                                 GarbeDexHost, udid, AppId, BuildId, hexDigest.ToUpperInvariant());
         }
 
         private byte[] ComputeMD5Hash(string message)

@@ -3,9 +3,6 @@ using System.ComponentModel;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Windows;
-using System.Threading;
-
-using Interlocked = System.Threading.Interlocked;
 
 
 
@@ -93,9 +90,7 @@ namespace ZenriTor.Mashup.ViewModel
             }
         }
 
-        void OnCollectionChanged(NotifyCollectionChangedAction action, object changedItem, int index, bool dispatch = false
-            )
-
+        void OnCollectionChanged(NotifyCollectionChangedAction action, object changedItem, int index, bool dispatch = false)
         {
             var handler = this.CollectionChanged;
 
