@@ -8,11 +8,10 @@ using System.Windows.Media;
 using System.Diagnostics;
 using ZenriTor.Mashup.Model.Config;
 using ZenriTor.Mashup.ViewModel;
-using ZenriTor.Mashup;
 
 namespace ZenriTor.Mashup {
 	public class Application : Phone.Application {
-		public const string bin_app_config_file = "app_config.dat";
+		public const string bin_app_config_file = MainViewModel.ConfigFileName;
 		public const string json_app_config_file = "app_config.json";
 
 		/// <summary>
@@ -63,7 +62,6 @@ namespace ZenriTor.Mashup {
 						mvm.Name = m.Fields.Name;
 						mvm.PrimaryKey = m.PrimaryKey;
 						mvm.Url = m.Fields.Url;
-						mvm.Type = m.Fields.Type;
 
 						if (ResourceStreamExists("moduleicons/" + m.Fields.Icon)) {
 							mvm.Icon = "moduleicons/" + m.Fields.Icon;
@@ -78,12 +76,11 @@ namespace ZenriTor.Mashup {
 							ViewModel.FavoriteModules.Add(mvm);
 						}
 					}
-					int mCount = ViewModel.Modules.Count;
-					Debug.WriteLine("Modules: " + mCount.ToString());
+					Debug.WriteLine("Modules: " + ViewModel.Modules.Count);
 
 					// write the config to isolated storage so we have a persistent copy of it
 					MainViewModel.WriteConfigToIsoStore(viewModel);
-				} catch (Exception e) {
+				} catch (Exception) {
 					// while debugging, the development version of the app config will be used
 					// delete it if it was somehow corrupted post-packaging
 					if (IsolatedStorageFile.GetUserStoreForApplication().FileExists(bin_app_config_file)) {

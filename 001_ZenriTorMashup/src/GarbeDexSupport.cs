@@ -13,11 +13,11 @@ namespace ZenriTor.Mashup
             {
                 WriteableBitmap bmp = new WriteableBitmap(element, null);
                 MemoryStream stream = new MemoryStream();
-                System.Windows.Media.Imaging.Extensions.SaveJpeg(bmp, stream, (int)element.ActualWidth, (int)element.ActualHeight, 0, 100);
+                bmp.SaveJpeg(stream, (int)element.ActualWidth, (int)element.ActualHeight, 0, 100);
                 stream.Seek(0, SeekOrigin.Begin);
 
                 MediaLibrary mlib = new MediaLibrary();
-                string n = string.Format(title + ".jpg", new object[] { });
+                string n = string.Format(title + ".jpg");
                 mlib.SavePicture(n, stream);
                 MessageBox.Show("Screenshot saved to gallery.", ZenriTor.Phone.Application.ViewModel.Application.DisplayName, MessageBoxButton.OK);
             }

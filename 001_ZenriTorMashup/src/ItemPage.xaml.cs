@@ -37,11 +37,11 @@ namespace ZenriTor.Mashup
                 bmp.Render(LayoutRoot, null);
                 bmp.Invalidate();
                 MemoryStream stream = new MemoryStream();
-                System.Windows.Media.Imaging.Extensions.SaveJpeg(bmp, stream, (int)element.ActualWidth, (int)element.ActualHeight, 0, 100);
+                bmp.SaveJpeg(stream, (int)element.ActualWidth, (int)element.ActualHeight, 0, 100);
                 stream.Seek(0, SeekOrigin.Begin);
 
                 MediaLibrary mlib = new MediaLibrary();
-                string n = string.Format(title + ".jpg", new object[] { });
+                string n = string.Format(title + ".jpg");
                 mlib.SavePicture(n, stream);
                 MessageBox.Show("Screenshot saved to gallery.", ZenriTor.Phone.Application.ViewModel.Application.DisplayName, MessageBoxButton.OK);
             }
@@ -188,8 +188,7 @@ namespace ZenriTor.Mashup
             {
                 ZenriTor.Phone.Application.ViewModel.CurrentItem.CreateAlbumDisplayContent("<div style=\"width: 460px\"><img src=\"{0}\" style=\"vertical-align: middle; display: block; margin-left: auto; margin-right: auto; width:100%\" /></div>");
             }
-            string html = meta + style + header + ZenriTor.Phone.Application.ViewModel.CurrentItem.ContentForDisplay;
-            return html;
+            return meta + style + header + ZenriTor.Phone.Application.ViewModel.CurrentItem.ContentForDisplay;
 
         }
 

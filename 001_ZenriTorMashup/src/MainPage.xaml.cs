@@ -249,7 +249,7 @@ namespace ZenriTor.Mashup
         private void ContextMenuRead_Click(object sender, RoutedEventArgs e)
         {
             // Tag is bound to the item of the entry this menu belongs to.
-            Application.ViewModel.CurrentItem = (ItemViewModel)((FrameworkElement)(sender as Microsoft.Phone.Controls.MenuItem)).Tag;
+            Application.ViewModel.CurrentItem = (ItemViewModel)(sender as Microsoft.Phone.Controls.MenuItem).Tag;
             NavigationService.Navigate(new Uri("/ZenriTor.Mashup;component/ItemPage.xaml", UriKind.Relative));
         }
 
@@ -259,7 +259,7 @@ namespace ZenriTor.Mashup
         private void ContextMenuView_Click(object sender, RoutedEventArgs e)
         {
             WebBrowserTask task = new WebBrowserTask();
-            task.URL = ((ItemViewModel)((FrameworkElement)(sender as Microsoft.Phone.Controls.MenuItem)).Tag).Enclosure;
+            task.URL = ((ItemViewModel)(sender as Microsoft.Phone.Controls.MenuItem).Tag).Enclosure;
             task.Show();
         }
 
@@ -268,7 +268,7 @@ namespace ZenriTor.Mashup
         /// </summary>
         private void ContextMenuShare_Click(object sender, RoutedEventArgs e)
         {
-            ItemViewModel item = (ItemViewModel)((FrameworkElement)(sender as Microsoft.Phone.Controls.MenuItem)).Tag;
+            ItemViewModel item = (ItemViewModel)(sender as Microsoft.Phone.Controls.MenuItem).Tag;
             ShareLinkTask task = new ShareLinkTask();
             task.Title = item.Title;
             task.LinkUri = new Uri(item.LinkOrGuid, UriKind.Absolute);

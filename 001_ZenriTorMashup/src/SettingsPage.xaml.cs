@@ -46,7 +46,7 @@ namespace ZenriTor.Mashup
 
             #region Set Orientation
 
-            PageOrientation currentOrientation = (Microsoft.Phone.Controls.PageOrientation)(Application.Current.RootVisual as Microsoft.Phone.Controls.PhoneApplicationFrame).Orientation;
+            PageOrientation currentOrientation = (Application.Current.RootVisual as Microsoft.Phone.Controls.PhoneApplicationFrame).Orientation;
 
             if (currentOrientation == PageOrientation.LandscapeLeft || currentOrientation == PageOrientation.LandscapeRight)
             {
@@ -59,7 +59,7 @@ namespace ZenriTor.Mashup
 
             #endregion
 
-            cbScreenshotButtonVisibility.IsChecked = (ZenriTor.Phone.Application.ViewModel.ScreenshotButtonVisibility == Visibility.Visible ? true : false);
+            cbScreenshotButtonVisibility.IsChecked = ZenriTor.Phone.Application.ViewModel.ScreenshotButtonVisibility == Visibility.Visible;
         }
 
         private void btnClearData_Click(object sender, RoutedEventArgs e)
