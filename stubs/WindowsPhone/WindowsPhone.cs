@@ -1,6 +1,6 @@
 // Stand-in for the Windows Phone 7.1 device and runtime (Silverlight for Windows Phone,
 // Microsoft.Phone), so that the ZenriTor library builds and runs on .NET here. It holds only the
-// members that 002_ZenriTor/src calls: there is no UI thread, no message box and no phone; the
+// members that ZenriTor/src calls: there is no UI thread, no message box and no phone; the
 // dispatcher runs each action at once, the message box writes to standard output, the device id
 // is derived from this machine's name and the application state lives in memory.
 using System;
